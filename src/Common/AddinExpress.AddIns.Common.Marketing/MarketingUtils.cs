@@ -1,0 +1,19 @@
+
+namespace AddinExpress.AddIns.Common.Marketing
+{
+    public static class MarketingUtils
+    {
+        /// <summary>
+        /// Shows the unregistered notice once a session, where the licence check hasn't shown it yet.
+        /// </summary>
+        public static void ShowMarketingNoticeIfNeeded(AdxThreadInfoProperties properties)
+        {
+            bool activated;
+            int trialDays;
+            if (!AdxThreadInfoCheck.NoticeShown && !AdxThreadInfoCheck.IsRegistered(properties, out activated, out trialDays))
+            {
+                new AdxThreadInfoCheck(false).Execute(properties, AdxThreadInfoCheck.DialogueMode.OnRun, DisplayModeParameters.Instance);
+            }
+        }
+    }
+}
