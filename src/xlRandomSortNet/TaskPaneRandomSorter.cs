@@ -125,6 +125,12 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             registryLoad();
             maxValueEditor();
 
+            Excel.AppEvents_Event excelEvents = (Excel.AppEvents_Event)this.ExcelApp;
+            excelEvents.SheetActivate += onExcel_SheetActivate;
+            excelEvents.SheetDeactivate += onExcel_SheetDeactivate;
+            excelEvents.WorkbookActivate += onExcel_WorkbookActivate;
+            excelEvents.SheetSelectionChange += onExcel_SheetSelectionChange;
+
             this.SuspendLayout();
             this.ClientSize = new System.Drawing.Size(DPIUtils.GetSizeFromDpiInt(350), 637);
             this.ResumeLayout();
@@ -584,6 +590,40 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                 Marshal.ReleaseComObject(locRange);
             }
         }
+
+        /// <summary>
+        /// Applies the address in the range box to the active sheet: the range is selected without
+        /// echoing through the selection handler, and the box and the Headers box follow it as
+        /// onExcel_SheetSelectionChange does. An address that doesn't parse changes nothing.
+        /// </summary>
+        private void updateUsedRange()
+        {
+            Excel.Range range = null;
+            try
+            {
+                range = this.ExcelApp.ReferenceStyle == Excel.XlReferenceStyle.xlA1
+                    ? adxRangeUtils.RangeByAddressA1(textBoxRange.Text)
+                    : adxRangeUtils.RangeByAddressLocal(textBoxRange.Text);
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            try
+            {
+                this.raiseSelectionChanged = false;
+                adxRangeUtils.RangeSelect(range);
+                this.raiseSelectionChanged = true;
+                this.usedRangeAddress = adxRangeUtils.GetLocalAddress(range);
+                checkHasHeaders.Enabled = adxRangeUtils.RangeAreasCount(range) == 1 &&
+                    adxRangeUtils.RowsCount(range) > 1;
+                checkHasHeaders.Checked = adxRangeUtils.HasHeader(range, false);
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(range);
+            }
+        }
         #endregion
         /// <summary>
         /// Both action buttons are toggled explicitly, and the native windows of the whole control
@@ -666,6 +706,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         private void onButtonMix_Click(object sender, EventArgs e)
         {
             bool useProgressForm = true;
+            registrySave();
             // The same handler serves both action buttons, and the Tag tells Shuffle from
             // SelectRandomly.
             int tag = System.Convert.ToInt32(((System.Windows.Forms.Control)sender).Tag);
