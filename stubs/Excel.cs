@@ -207,6 +207,11 @@ namespace Microsoft.Office.Interop.Excel
             return open(workbook, false);
         }
 
+        internal void Remove(Workbook workbook)
+        {
+            items.Remove(workbook);
+        }
+
         private Workbook open(Workbook workbook, bool isNew)
         {
             items.Add(workbook);
@@ -279,6 +284,18 @@ namespace Microsoft.Office.Interop.Excel
             {
                 App.ActiveWorkbook = this;
                 App.OnWorkbookActivate(old, this);
+            }
+        }
+
+        /// <summary>Its window deactivates, it leaves Workbooks, and the next open workbook activates.</summary>
+        public void Close()
+        {
+            App.OnWindowDeactivate(this);
+            App.Workbooks.Remove(this);
+            if (App.ActiveWorkbook == this)
+            {
+                App.ActiveWorkbook = null;
+                if (App.Workbooks.Count > 0) App.Workbooks[1].Activate();
             }
         }
 
