@@ -20,15 +20,16 @@ namespace AddinExpress.AddIns.Templates
             Height = DPIUtils.GetSizeFromDpiInt(28);
             help.Text = ui.Help;
             help.Name = "linkHelp";
-            help.Dock = DockStyle.Right;
-            help.Width = DPIUtils.GetSizeFromDpiInt(60);
-            help.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+            help.AutoSize = true;
+            help.Location = new System.Drawing.Point(Width - help.PreferredWidth - DPIUtils.GetSizeFromDpiInt(6), (Height - help.PreferredHeight) / 2);
+            help.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             help.LinkClicked += (s, e) =>
             {
                 if (AdxHelpClick != null) AdxHelpClick(this, EventArgs.Empty);
             };
             product.Name = "labelProduct";
-            product.Dock = DockStyle.Fill;
+            product.SetBounds(DPIUtils.GetSizeFromDpiInt(4), 0, help.Left - DPIUtils.GetSizeFromDpiInt(4), Height);
+            product.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             product.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             Controls.Add(product);
             Controls.Add(help);

@@ -46,7 +46,7 @@ namespace AddinExpress.AddIns.Templates
         public int ContentWidth
         {
             // The vertical scroll bar's width is kept free, so the content never needs a horizontal one.
-            get { return ContentPanel.ClientSize.Width - (ContentPanel.VerticalScroll.Visible ? 0 : SystemInformation.VerticalScrollBarWidth); }
+            get { return ContentPanel.Width - SystemInformation.VerticalScrollBarWidth; }
         }
 
         public Control ActionButton { get; set; }
