@@ -137,7 +137,7 @@ namespace AddinExpress.MSO
         public static void ADXRegister(Type t)
         {
             using (ADXAddinModule module = (ADXAddinModule)Activator.CreateInstance(t))
-            using (RegistryKey key = (module.RegisterForAllUsers ? Registry.LocalMachine : Registry.CurrentUser).CreateSubKey(addinKey(t)))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(addinKey(t)))
             {
                 key.SetValue("FriendlyName", module.AddinName ?? t.Name);
                 key.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);

@@ -212,7 +212,7 @@ namespace AddinExpress.XL
                 TaskPaneInstance = pane;
                 if (window != null)
                 {
-                    pane.HostHandle = window.Dock(this, pane, container);
+                    pane.HostHandle = window.DockPane(this, pane, container);
                 }
             }
             if (window != null)

@@ -224,7 +224,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>Puts the pane's container into the pane region under a caption bar; returns the host's handle.</summary>
-        internal IntPtr Dock(ADXExcelTaskPanesCollectionItem item, ADXExcelTaskPane pane, Control container)
+        internal IntPtr DockPane(ADXExcelTaskPanesCollectionItem item, ADXExcelTaskPane pane, Control container)
         {
             Panel caption = new Panel { Dock = DockStyle.Top, Height = 26 };
             Label title = new Label { Dock = DockStyle.Fill, Text = pane.Text, TextAlign = ContentAlignment.MiddleLeft, Font = new Font(Font, FontStyle.Bold) };

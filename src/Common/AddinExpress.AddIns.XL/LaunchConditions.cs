@@ -76,6 +76,7 @@ namespace AddinExpress.AddIns.XL
                 {
                     continue;
                 }
+                // The kinds from lcOptimizeOff on are rules on the range.
                 bool rangeRule = kind >= lcKind.lcOptimizeOff;
                 if (kind == lcKind.lcIsSubtotals && messageType == MessageType.mtBoolean)
                 {
