@@ -217,7 +217,7 @@ namespace AddinExpress.XL
             }
             if (window != null)
             {
-                window.ShowPaneRegion(this);
+                window.ShowPaneRegion();
             }
             TaskPaneInstance.OnShown();
         }

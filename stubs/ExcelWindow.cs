@@ -244,7 +244,7 @@ namespace Microsoft.Office.Interop.Excel
             return grid.Handle;
         }
 
-        internal void ShowPaneRegion(ADXExcelTaskPanesCollectionItem item)
+        internal void ShowPaneRegion()
         {
             if (split.Panel2Collapsed)
             {

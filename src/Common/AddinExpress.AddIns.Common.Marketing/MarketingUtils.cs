@@ -1,4 +1,3 @@
-
 namespace AddinExpress.AddIns.Common.Marketing
 {
     public static class MarketingUtils
@@ -8,9 +7,7 @@ namespace AddinExpress.AddIns.Common.Marketing
         /// </summary>
         public static void ShowMarketingNoticeIfNeeded(AdxThreadInfoProperties properties)
         {
-            bool activated;
-            int trialDays;
-            if (!AdxThreadInfoCheck.NoticeShown && !AdxThreadInfoCheck.IsRegistered(properties, out activated, out trialDays))
+            if (!AdxThreadInfoCheck.NoticeShown)
             {
                 new AdxThreadInfoCheck(false).Execute(properties, AdxThreadInfoCheck.DialogueMode.OnRun, DisplayModeParameters.Instance);
             }
