@@ -158,7 +158,7 @@ namespace xlRandomSortNet.Tests
                 h.ClickSelectRandomly();
                 h.Control<AddinExpress.AddIns.Templates.CustomControls.ExpandablePanel>("expandablePanel" + what).Expanded = true;
                 h.Control<RadioButton>("radio" + how + what).Checked = true;
-                h.Control<AddinExpress.AddIns.Templates.CustomControls.Spinner>("spinner" + (how == "Number" ? "Number" : "Percent") + what).Value = value;
+                h.Control<AddinExpress.AddIns.Templates.CustomControls.Spinner>("spinner" + (how == "Number" ? "Number" : "Percent") + what).Text = value.ToString();
                 h.Run("buttonSelect");
 
                 Excel.Range selection = (Excel.Range)h.App.Selection;

@@ -54,6 +54,20 @@ namespace AddinExpress.AddIns.Templates.CustomControls
             change(base.Value - Increment);
         }
 
+        protected override void UpdateEditText()
+        {
+            // Typed text, when the box loses the focus, goes through ValueChanging like any change.
+            if (UserEdit)
+            {
+                ValidateEditText();
+                return;
+            }
+            base.UpdateEditText();
+            // Mono leaves the flag set when the text was already the same, and then takes the next
+            // typed text for its own: cleared here, typing marks the box as edited by the user.
+            ChangingText = false;
+        }
+
         protected override void ValidateEditText()
         {
             UserEdit = false;
