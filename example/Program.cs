@@ -10,6 +10,17 @@ namespace Example
         [STAThread]
         public static void Main(string[] args)
         {
+            // An installer's part: /register or /unregister writes or removes the add-in's key, then exits.
+            if (args.Length == 1 && args[0] == "/register")
+            {
+                AddinModule.AddinRegister(typeof(AddinModule));
+                return;
+            }
+            if (args.Length == 1 && args[0] == "/unregister")
+            {
+                AddinModule.AddinUnregister(typeof(AddinModule));
+                return;
+            }
             AddinModule module;
             using (Excel.ExcelWindow window = Start(args, out module))
             {
