@@ -21,6 +21,8 @@ namespace Microsoft.Office.Interop.Excel
         private Worksheet shownSheet;
         private ADXExcelTaskPane shownPane;
         private bool syncing;
+        private int dragStartX;
+        private int distanceBeforeRefusedDrag = -1;
 
         public ExcelWindow(Application app)
         {
@@ -56,6 +58,8 @@ namespace Microsoft.Office.Interop.Excel
             split.Panel1.Controls.Add(grid);
             split.Panel1.Controls.Add(sheetTabs);
             split.SplitterMoving += onSplitterMoving;
+            split.SplitterMoved += onSplitterMoved;
+            split.MouseDown += (s, e) => dragStartX = e.X;
 
             Controls.Add(split);
             Controls.Add(ribbon);
@@ -219,8 +223,23 @@ namespace Microsoft.Office.Interop.Excel
 
         private void onSplitterMoving(object sender, SplitterCancelEventArgs e)
         {
-            Size region = new Size(split.Width - e.SplitX - split.SplitterWidth, split.Height);
-            if (shownPane != null && !shownPane.OnSplitterMove(region)) e.Cancel = true;
+            // Mono leaves the splitter where it was until the drag ends, gives that place as SplitX and
+            // goes on with a cancelled drag: the new place is worked out from the mouse, and the
+            // splitter is put back when a refused drag ends.
+            int splitX = split.SplitterDistance + e.MouseCursorX - dragStartX;
+            Size region = new Size(split.Width - splitX - split.SplitterWidth, split.Height);
+            if (shownPane != null && !shownPane.OnSplitterMove(region))
+            {
+                e.Cancel = true;
+                distanceBeforeRefusedDrag = split.SplitterDistance;
+            }
+        }
+
+        private void onSplitterMoved(object sender, SplitterEventArgs e)
+        {
+            int distance = distanceBeforeRefusedDrag;
+            distanceBeforeRefusedDrag = -1;
+            if (distance >= 0) split.SplitterDistance = distance;
         }
 
         /// <summary>Puts the pane's container into the pane region under a caption bar; returns the host's handle.</summary>

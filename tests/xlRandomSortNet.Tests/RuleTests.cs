@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AddinExpress.AddIns.Common;
 using AddinExpress.AddIns.Templates.CustomControls;
@@ -151,6 +152,33 @@ namespace xlRandomSortNet.Tests
                 number.Value = 2000000;
                 Assert.Equal(1048576, number.Value);
             }
+        }
+
+        [Fact]
+        public void ThePaneRegionCannotBeDraggedNarrowerThanThePanesMinimumButCanBeWidened()
+        {
+            using (Harness h = new Harness())
+            {
+                TaskPaneRandomSorter pane = JobTests.OpenShuffle(h);
+                SplitContainer split = h.Window.Controls.OfType<SplitContainer>().Single();
+                int width = pane.Width;
+                dragSplitter(split, 210);
+                Assert.Equal(width, pane.Width);
+                dragSplitter(split, -100);
+                Assert.Equal(width + 100, pane.Width);
+            }
+        }
+
+        /// <summary>Presses the mouse on the splitter, moves it by the given pixels and lets go.</summary>
+        private static void dragSplitter(SplitContainer split, int by)
+        {
+            int x = split.SplitterDistance + split.SplitterWidth / 2;
+            foreach (var step in new[] { new { Name = "OnMouseDown", X = x }, new { Name = "OnMouseMove", X = x + by }, new { Name = "OnMouseUp", X = x + by } })
+            {
+                typeof(Control).GetMethod(step.Name, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(split, new object[] { new MouseEventArgs(MouseButtons.Left, 1, step.X, split.Height / 2, 0) });
+            }
+            Application.DoEvents();
         }
     }
 }
