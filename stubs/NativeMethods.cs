@@ -120,6 +120,18 @@ namespace AddinExpress.AddIns.Windows
             return previous;
         }
 
+        /// <summary>Activates a form, which gives it the focus.</summary>
+        public static bool SetForegroundWindow(IntPtr hWnd)
+        {
+            return onUi(() =>
+            {
+                Form form = Control.FromHandle(hWnd) as Form;
+                if (form == null) return false;
+                form.Activate();
+                return true;
+            });
+        }
+
         public static bool EnableWindow(IntPtr hWnd, bool enable)
         {
             return onUi(() =>

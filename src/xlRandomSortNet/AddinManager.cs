@@ -291,8 +291,8 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         /// <summary>
         /// This runs on a timer thread. FindWindow returns the first top-level window of class
         /// "#32770", and only one whose parent is Excel's main window is changed. That window is
-        /// made topmost at its current position and size without being activated, and is then given
-        /// the focus.
+        /// made topmost at its current position and size without being activated, and is then brought
+        /// to the foreground, which gives it the focus: SetFocus fails for a window of another thread.
         /// </summary>
         private void timerProc(object state)
         {
@@ -303,7 +303,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                 NativeMethods.RECT rect;
                 NativeMethods.GetWindowRect(dialog, out rect);
                 NativeMethods.SetWindowPos(dialog, HWND_TOPMOST, rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top, SWP_NOACTIVATE);
-                NativeMethods.SetFocus(dialog);
+                NativeMethods.SetForegroundWindow(dialog);
             }
         }
 

@@ -154,7 +154,8 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                 null);
 
             aboutForm af = new aboutForm(registratorInfo);
-            DialogResult dr = af.ShowDialog();
+            af.StartPosition = FormStartPosition.CenterParent;
+            DialogResult dr = af.ShowDialog(centerInControl);
             if (af != null)
             {
                 af.Dispose();

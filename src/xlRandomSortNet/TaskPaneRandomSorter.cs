@@ -103,6 +103,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
         private IntPtr msg_set_menu_visible = new IntPtr(66);
         private bool raiseSelectionChanged = true;
+        private bool fillRangeFailed;
         private IntPtr shownForHost = IntPtr.Zero;
         public int maxRangCount = 1;
         public int areaMaxRang = 1;
@@ -185,7 +186,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         {
             textBoxRange.Size = new Size(mainTemplate.ContentWidth - textBoxRange.Left - DPIUtils.DefaultPanelRightIndent, textBoxRange.Height);
             panelShuffle.Size = new Size(mainTemplate.ContentWidth, panelShuffle.Height);
-            panelSelectRandomly.Size = new Size(mainTemplate.ContentWidth, panelShuffle.Height);
+            panelSelectRandomly.Size = new Size(mainTemplate.ContentWidth, panelSelectRandomly.Height);
 
             spinnerPercentRows.Location = new Point(this.mainTemplate.ContentWidth -
                 DPIUtils.DefaultPanelRightIndent - spinnerPercentRows.Width, spinnerPercentRows.Location.Y);
@@ -1024,9 +1025,10 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                 // The job runs through the progress dialog. The button's Tag, which holds the
                 // ProcessAction value, becomes e.DataObj in fillRange.
                 ProgressForm.DialogExecuteThread(new ProgressMethod(fillRange), useProgressForm, (sender as System.Windows.Forms.Control).Tag, AddinManager.Getinstance().taskPaneCaption);
-                // Usage is counted only when validation did not return early. Every cancel path
-                // above returns before reaching this line.
-                global::AddIns.Templates.Statistic.Statistic.Increase((System.Convert.ToInt32((sender as System.Windows.Forms.Control).Tag) == (int)ProcessAction.Shuffle) ? Addin.xlRandomSort_Shuffle : Addin.xlRandomSort_SelectRandomly, IncreaseType.Used);
+                // Usage is counted only when validation did not return early and the run did not
+                // fail. Every cancel path above returns before reaching this line.
+                if (!this.fillRangeFailed)
+                    global::AddIns.Templates.Statistic.Statistic.Increase((System.Convert.ToInt32((sender as System.Windows.Forms.Control).Tag) == (int)ProcessAction.Shuffle) ? Addin.xlRandomSort_Shuffle : Addin.xlRandomSort_SelectRandomly, IncreaseType.Used);
             }
             finally
             {
@@ -1036,6 +1038,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
         private void fillRange(ProgressValueArgs e)
         {
+            this.fillRangeFailed = false;
             try
             {
                 buttonMix.Enabled = false;
@@ -1178,6 +1181,11 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             catch (System.Exception exc)
             {
                 AddinManager.Logger.AddException("fillRange()", exc);
+                this.fillRangeFailed = true;
+                Messages.ShowWarning(Convert.ToInt32(e.DataObj) == (int)ProcessAction.SelectRandomly ?
+                    AddinImages.select_randomly_all_16_64 : AddinImages.shuffle_cells_all_16_64,
+                    string.Format(AddinExpress.AddIns.Templates.Localization.messages.WarningRunFailed, exc.Message),
+                    AddinManager.Getinstance().taskPaneCaption);
                 return;
             }
             AddinManager.ShowMarketingNoticeIfNeeded();
@@ -1386,15 +1394,19 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     else
                     {
                         // Each picked row is resolved to a new Range by address and then merged
-                        // into uRange. currentUnion is passed by ref so that doSelect releases the
-                        // last one.
+                        // into uRange. The previous piece and the previous union are released
+                        // here; currentUnion is passed by ref so that doSelect releases the last
+                        // one.
+                        if (currentUnion != null) { Marshal.ReleaseComObject(currentUnion); }
                         currentUnion = getRange(cellAddress);
 
+                        Excel.Range previousRange = uRange;
                         uRange = ExcelApp.Union(uRange, currentUnion,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                        Marshal.ReleaseComObject(previousRange);
                     }
 
                     // Removing the used index keeps later picks from choosing the same row twice
@@ -1440,13 +1452,16 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     }
                     else
                     {
+                        if (currentUnion != null) { Marshal.ReleaseComObject(currentUnion); }
                         currentUnion = getRange(cellAddress);
 
+                        Excel.Range previousRange = uRange;
                         uRange = ExcelApp.Union(uRange, currentUnion,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                        Marshal.ReleaseComObject(previousRange);
                     }
 
                     uniqueList.RemoveAt(index);
@@ -1506,13 +1521,16 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     }
                     else
                     {
+                        if (currentUnion != null) { Marshal.ReleaseComObject(currentUnion); }
                         currentUnion = getRange(cellAddress);
 
+                        Excel.Range previousRange = uRange;
                         uRange = ExcelApp.Union(uRange, currentUnion,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                        Marshal.ReleaseComObject(previousRange);
                     }
 
                     uniqueList.RemoveAt(index);
@@ -2105,8 +2123,8 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             {
                 NativeMethods.ReleaseDC(IntPtr.Zero, hdc);
             }
-            rect.Left = (ctrl.ClientRectangle.X - rect.Left) % (int)ptPerPxX;
-            rect.Top = (ctrl.ClientRectangle.Y - rect.Top + ctrl.Height + 5) % (int)ptPerPxY;
+            rect.Left = (ctrl.ClientRectangle.X - rect.Left) / (int)ptPerPxX;
+            rect.Top = (ctrl.ClientRectangle.Y - rect.Top + ctrl.Height + 5) / (int)ptPerPxY;
         }
 
         private string fUsedRangeAddress = String.Empty;

@@ -156,6 +156,15 @@ namespace AddinExpress.AddIns.Templates.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The operation could not be completed: {0}.
+        /// </summary>
+        public static string WarningRunFailed {
+            get {
+                return ResourceManager.GetString("WarningRunFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The range could not be selected..
         /// </summary>
         public static string WarningInputBoxFailed {
