@@ -24,12 +24,12 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         private ADXExcelAppEvents events;
         private adxRegistry _reg;
         private static AddinManager instance;
-        private AddinExpress.MSO.ADXRibbonButton ribbonButton1;
-        private AddinExpress.MSO.ADXRibbonButton ribbonButton2;
+        private AddinExpress.MSO.ADXRibbonButton ribbonButtonShuffle;
+        private AddinExpress.MSO.ADXRibbonButton ribbonButtonSelectRandomly;
         private AddinExpress.MSO.ADXRibbonGroup ribbonGroup;
         private bool ribbonCreated;
         internal bool enableTaskPane;
-        internal ProcessAction inRibbon;
+        internal ProcessAction ribbonAction;
         private static Logger logger;
         private Timer timer;
 
@@ -166,7 +166,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
         private void onRibbonButton_Click(object sender, IRibbonControl control, bool pressed)
         {
-            inRibbon = getProcessActionForControl(sender);
+            ribbonAction = getProcessActionForControl(sender);
             doClick();
         }
 
@@ -180,13 +180,13 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         /// </summary>
         private void enableButtons(bool enabled)
         {
-            if (ribbonButton1 != null)
+            if (ribbonButtonShuffle != null)
             {
-                ribbonButton1.Enabled = enabled;
+                ribbonButtonShuffle.Enabled = enabled;
             }
-            if (ribbonButton2 != null)
+            if (ribbonButtonSelectRandomly != null)
             {
-                ribbonButton2.Enabled = enabled;
+                ribbonButtonSelectRandomly.Enabled = enabled;
             }
         }
 
@@ -242,12 +242,12 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             ADXRibbonButton button = buttonControl as ADXRibbonButton;
             if (button != null)
             {
-                if (button == ribbonButton1)
+                if (button == ribbonButtonShuffle)
                 {
                     taskPaneCaption = Localization.ui.TaskPaneCaptionShuffle;
                     action = ProcessAction.Shuffle;
                 }
-                else if (button == ribbonButton2)
+                else if (button == ribbonButtonSelectRandomly)
                 {
                     action = ProcessAction.SelectRandomly;
                     taskPaneCaption = Localization.ui.TaskPaneCaptionSelectRandomly;
@@ -266,13 +266,13 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             TaskPaneRandomSorter taskPane = TaskPaneItem.TaskPaneInstance as TaskPaneRandomSorter;
             if (taskPane != null)
             {
-                taskPane.AddIn_TabSelect(inRibbon);
+                taskPane.AddIn_TabSelect(ribbonAction);
             }
             // ProcessAction.None keeps this Shuffle default, so the launch is still counted under
             // RandomSorterShuffle. Any value outside the three cases throws before the statistic
             // is recorded.
             Addin addin = Addin.RandomSorterShuffle;
-            switch (inRibbon)
+            switch (ribbonAction)
             {
                 case ProcessAction.None:
                     break;
@@ -372,29 +372,29 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             // onRibbonButton_Click, which tells them apart by reference.
             if (!ribbonCreated && group != null && group.Id == "TabIxnenex_GroupRandomize")
             {
-                ribbonButton1 = new ADXRibbonButton(module.GetContainer());
-                group.Controls.Add(ribbonButton1);
-                ribbonButton1.Caption = Localization.ui.RibbonButtonShuffle;
-                ribbonButton1.Id = "TabIxnenex_GroupRandomize_ButtonShuffle";
-                ribbonButton1.Size = ADXRibbonXControlSize.Large;
-                ribbonButton1.ScreenTip = Localization.ui.RibbonButtonShuffleScreenTip;
-                ribbonButton1.SuperTip = Localization.ui.RibbonButtonShuffleSuperTip;
-                ribbonButton1.ImageTransparentColor = System.Drawing.Color.Transparent;
-                ribbonButton1.Ribbons = ADXRibbons.msrExcelWorkbook;
-                ribbonButton1.OnClick += new ADXRibbonOnAction_EventHandler(onRibbonButton_Click);
-                ribbonButton1.Glyph = AddinImages.shuffle_all_16_64;
+                ribbonButtonShuffle = new ADXRibbonButton(module.GetContainer());
+                group.Controls.Add(ribbonButtonShuffle);
+                ribbonButtonShuffle.Caption = Localization.ui.RibbonButtonShuffle;
+                ribbonButtonShuffle.Id = "TabIxnenex_GroupRandomize_ButtonShuffle";
+                ribbonButtonShuffle.Size = ADXRibbonXControlSize.Large;
+                ribbonButtonShuffle.ScreenTip = Localization.ui.RibbonButtonShuffleScreenTip;
+                ribbonButtonShuffle.SuperTip = Localization.ui.RibbonButtonShuffleSuperTip;
+                ribbonButtonShuffle.ImageTransparentColor = System.Drawing.Color.Transparent;
+                ribbonButtonShuffle.Ribbons = ADXRibbons.msrExcelWorkbook;
+                ribbonButtonShuffle.OnClick += new ADXRibbonOnAction_EventHandler(onRibbonButton_Click);
+                ribbonButtonShuffle.Glyph = AddinImages.shuffle_all_16_64;
 
-                ribbonButton2 = new ADXRibbonButton(module.GetContainer());
-                group.Controls.Add(ribbonButton2);
-                ribbonButton2.Caption = Localization.ui.RibbonButtonSelect;
-                ribbonButton2.Id = "TabIxnenex_GroupRandomize_ButtonSelectRandomly";
-                ribbonButton2.Size = ADXRibbonXControlSize.Large;
-                ribbonButton2.ScreenTip = Localization.ui.RibbonButtonSelectScreenTip;
-                ribbonButton2.SuperTip = Localization.ui.RibbonButtonSelectSuperTip;
-                ribbonButton2.ImageTransparentColor = System.Drawing.Color.Transparent;
-                ribbonButton2.Ribbons = ADXRibbons.msrExcelWorkbook;
-                ribbonButton2.OnClick += new ADXRibbonOnAction_EventHandler(onRibbonButton_Click);
-                ribbonButton2.Glyph = AddinImages.select_randomly_all_16_64;
+                ribbonButtonSelectRandomly = new ADXRibbonButton(module.GetContainer());
+                group.Controls.Add(ribbonButtonSelectRandomly);
+                ribbonButtonSelectRandomly.Caption = Localization.ui.RibbonButtonSelect;
+                ribbonButtonSelectRandomly.Id = "TabIxnenex_GroupRandomize_ButtonSelectRandomly";
+                ribbonButtonSelectRandomly.Size = ADXRibbonXControlSize.Large;
+                ribbonButtonSelectRandomly.ScreenTip = Localization.ui.RibbonButtonSelectScreenTip;
+                ribbonButtonSelectRandomly.SuperTip = Localization.ui.RibbonButtonSelectSuperTip;
+                ribbonButtonSelectRandomly.ImageTransparentColor = System.Drawing.Color.Transparent;
+                ribbonButtonSelectRandomly.Ribbons = ADXRibbons.msrExcelWorkbook;
+                ribbonButtonSelectRandomly.OnClick += new ADXRibbonOnAction_EventHandler(onRibbonButton_Click);
+                ribbonButtonSelectRandomly.Glyph = AddinImages.select_randomly_all_16_64;
 
                 ribbonCreated = true;
             }
@@ -411,27 +411,27 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     ADXRibbonGallery gallery = box.Controls[i] as ADXRibbonGallery;
                     if (gallery != null && gallery.Id == "TabIxnenexTools_GroupUtilities_MenuRandomize")
                     {
-                        ribbonButton1 = new ADXRibbonButton(module.GetContainer());
-                        gallery.Controls.Add(ribbonButton1);
-                        ribbonButton1.Caption = Localization.ui.RibbonButtonShuffle;
-                        ribbonButton1.Id = "TabIxnenexTools_GroupUtilities_MenuRandomize_ButtonShuffle";
-                        ribbonButton1.ScreenTip = Localization.ui.ribbonButtonScreenTip;
-                        ribbonButton1.SuperTip = Localization.ui.RibbonButtonShuffleSuperTip;
-                        ribbonButton1.ImageTransparentColor = System.Drawing.Color.Transparent;
-                        ribbonButton1.Ribbons = ADXRibbons.msrExcelWorkbook;
-                        ribbonButton1.OnClick += new ADXRibbonOnAction_EventHandler(onRibbonButton_Click);
-                        ribbonButton1.Glyph = AddinImages.shuffle_cells_all_16_64;
+                        ribbonButtonShuffle = new ADXRibbonButton(module.GetContainer());
+                        gallery.Controls.Add(ribbonButtonShuffle);
+                        ribbonButtonShuffle.Caption = Localization.ui.RibbonButtonShuffle;
+                        ribbonButtonShuffle.Id = "TabIxnenexTools_GroupUtilities_MenuRandomize_ButtonShuffle";
+                        ribbonButtonShuffle.ScreenTip = Localization.ui.ribbonButtonScreenTip;
+                        ribbonButtonShuffle.SuperTip = Localization.ui.RibbonButtonShuffleSuperTip;
+                        ribbonButtonShuffle.ImageTransparentColor = System.Drawing.Color.Transparent;
+                        ribbonButtonShuffle.Ribbons = ADXRibbons.msrExcelWorkbook;
+                        ribbonButtonShuffle.OnClick += new ADXRibbonOnAction_EventHandler(onRibbonButton_Click);
+                        ribbonButtonShuffle.Glyph = AddinImages.shuffle_cells_all_16_64;
 
-                        ribbonButton2 = new ADXRibbonButton(module.GetContainer());
-                        gallery.Controls.Add(ribbonButton2);
-                        ribbonButton2.Caption = Localization.ui.RibbonButtonSelect;
-                        ribbonButton2.Id = "TabIxnenexTools_GroupUtilities_MenuRandomize_ButtonSelectRandomly";
-                        ribbonButton2.ScreenTip = Localization.ui.ribbonButtonScreenTip;
-                        ribbonButton2.SuperTip = Localization.ui.RibbonButtonSelectSuperTip;
-                        ribbonButton2.ImageTransparentColor = System.Drawing.Color.Transparent;
-                        ribbonButton2.Ribbons = ADXRibbons.msrExcelWorkbook;
-                        ribbonButton2.OnClick += new ADXRibbonOnAction_EventHandler(onRibbonButton_Click);
-                        ribbonButton2.Glyph = AddinImages.select_randomly_all_16_64;
+                        ribbonButtonSelectRandomly = new ADXRibbonButton(module.GetContainer());
+                        gallery.Controls.Add(ribbonButtonSelectRandomly);
+                        ribbonButtonSelectRandomly.Caption = Localization.ui.RibbonButtonSelect;
+                        ribbonButtonSelectRandomly.Id = "TabIxnenexTools_GroupUtilities_MenuRandomize_ButtonSelectRandomly";
+                        ribbonButtonSelectRandomly.ScreenTip = Localization.ui.ribbonButtonScreenTip;
+                        ribbonButtonSelectRandomly.SuperTip = Localization.ui.RibbonButtonSelectSuperTip;
+                        ribbonButtonSelectRandomly.ImageTransparentColor = System.Drawing.Color.Transparent;
+                        ribbonButtonSelectRandomly.Ribbons = ADXRibbons.msrExcelWorkbook;
+                        ribbonButtonSelectRandomly.OnClick += new ADXRibbonOnAction_EventHandler(onRibbonButton_Click);
+                        ribbonButtonSelectRandomly.Glyph = AddinImages.select_randomly_all_16_64;
 
                         ribbonCreated = true;
                     }

@@ -74,7 +74,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             this.textBoxRange.Location = new Point(10, 10);
             this.textBoxRange.Width = 320;
             this.textBoxRange.ButtonClick += this.onTextBoxRange_ButtonClick;
-            this.textBoxRange.Leave += this.onTextBoxSelection_Leave;
+            this.textBoxRange.Leave += this.onTextBoxRange_Leave;
             this.checkHasHeaders.Name = "checkHasHeaders";
             this.checkHasHeaders.Location = new Point(10, 38);
             this.checkHasHeaders.Size = new Size(200, 22);
@@ -144,7 +144,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             this.initSelectPanel(this.expandablePanelCells, "expandablePanelCells", this.panelCells, "panelCells",
                 this.radioPercentageCells, "radioPercentageCells", this.spinnerPercentCells, "spinnerPercentCells",
                 this.radioNumberCells, "radioNumberCells", this.spinnerNumberCells, "spinnerNumberCells", 100000000);
-            this.spinnerPercentRows.ValueChanging += this.edRandPercent_EditValueChanging;
+            this.spinnerPercentRows.ValueChanging += this.onSpinnerPercentRows_ValueChanging;
             this.spinnerNumberRows.ValueChanging += this.onSpinnerNumberRows_ValueChanging;
             this.panelSelectRandomlyButtons.Name = "panelSelectRandomlyButtons";
             this.panelSelectRandomlyButtons.Dock = DockStyle.Top;

@@ -406,13 +406,13 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         /// ProcessAction.None shows both panels. Shuffle and SelectRandomly each show one panel at
         /// the top, and set which button the template treats as the action button.
         /// </summary>
-        public void AddIn_TabSelect(ProcessAction buttonNum)
+        public void AddIn_TabSelect(ProcessAction action)
         {
             this.Text = AddinManager.Getinstance().taskPaneCaption;
             bool resetRange = false;
             AddinManager.Getinstance().enableTaskPane = false;
 
-            switch (buttonNum)
+            switch (action)
             {
                 case ProcessAction.None:
                     this.Icon = new Icon(AddinImages.shuffle_cells_all_16_64,
@@ -1095,9 +1095,9 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                                     doSortRange(rnd, currentRange, range, values, e);
                                     break;
                                 case (int)ProcessAction.SelectRandomly:
-                                    // The two range arguments are passed in the order doSelect
-                                    // declares them; doSelect then passes them on unchanged to the
-                                    // setSelect helpers.
+                                    // doSelect takes the working range first and the area
+                                    // second: the picks come from the area, and their addresses
+                                    // are resolved on the working range's sheet.
                                     uRange = doSelect(rnd, range, currentRange, uRange, e);
                                     if (i == 1)
                                     {
@@ -1191,7 +1191,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             AddinManager.ShowMarketingNoticeIfNeeded();
         }
 
-        private Excel.Range doSelect(MersenneTwister rnd, Excel.Range currentRange, Excel.Range range, Excel.Range uRange, ProgressValueArgs e)
+        private Excel.Range doSelect(MersenneTwister rnd, Excel.Range workingRange, Excel.Range range, Excel.Range uRange, ProgressValueArgs e)
         {
 
             // Spinner values are clamped before use. Percentages are floored at 0 and fixed counts
@@ -1214,7 +1214,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
                 e.Text = Localization.ui.ProgBarCaptionSelect;
 
-                bool choise = false;
+                bool choice = false;
                 decimal step;
                 step = 0;
                 decimal valueIn;
@@ -1224,24 +1224,24 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
                 if (expandablePanelRows.Expanded)
                 {
-                    choise = radioPercentageRows.Checked;
+                    choice = radioPercentageRows.Checked;
                     step = spinnerPercentRows.Value;
                     valueIn = spinnerNumberRows.Value;
                 }
                 else if (expandablePanelColumns.Expanded)
                 {
-                    choise = radioPercentageColumns.Checked;
+                    choice = radioPercentageColumns.Checked;
                     step = spinnerPercentColumns.Value;
                     valueIn = spinnerNumberColumns.Value;
                 }
                 else if (expandablePanelCells.Expanded)
                 {
-                    choise = radioPercentageCells.Checked;
+                    choice = radioPercentageCells.Checked;
                     step = spinnerPercentCells.Value;
                     valueIn = spinnerNumberCells.Value;
                 }
 
-                if (choise)
+                if (choice)
                 {
                     if (expandablePanelRows.Expanded)
                     {
@@ -1253,7 +1253,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         quantityRows = Convert.ToInt32(((decimal)adxRangeUtils.RowsCount(range) * step) / 100);
                         if (quantityRows <= 0) { quantityRows = 1; }
                         e.MaxValue = quantityRows;
-                        setSelectRows(rnd, currentRange, range, ref uRange, e, ref currentUnion, quantityRows, uniqueList);
+                        setSelectRows(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityRows, uniqueList);
                         uniqueList.Clear();
                     }
 
@@ -1265,7 +1265,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         quantityColumns = Convert.ToInt32(((decimal)adxRangeUtils.ColumnsCount(range) * step) / 100);
                         if (quantityColumns <= 0) { quantityColumns = 1; }
                         e.MaxValue = quantityColumns;
-                        setSelectColumns(rnd, currentRange, range, ref uRange, e, ref currentUnion, quantityColumns, uniqueList);
+                        setSelectColumns(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityColumns, uniqueList);
                         uniqueList.Clear();
                     }
 
@@ -1278,7 +1278,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         quantityCells = Convert.ToInt32(((decimal)(adxRangeUtils.ColumnsCount(range) * adxRangeUtils.RowsCount(range)) * step) / 100);
                         if (quantityCells <= 0) { quantityCells = 1; }
                         e.MaxValue = quantityCells;
-                        setSelectSells(rnd, currentRange, range, ref uRange, e, ref currentUnion, quantityCells, uniqueList);
+                        setSelectCells(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityCells, uniqueList);
                         uniqueList.Clear();
                     }
                 }
@@ -1298,7 +1298,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                             quantityRows = Convert.ToInt32(valueIn);
                         }
                         e.MaxValue = quantityRows;
-                        setSelectRows(rnd, currentRange, range, ref uRange, e, ref currentUnion, quantityRows, uniqueList);
+                        setSelectRows(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityRows, uniqueList);
                         uniqueList.Clear();
                     }
 
@@ -1314,7 +1314,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                             quantityColumns = Convert.ToInt32(valueIn);
                         }
                         e.MaxValue = quantityColumns;
-                        setSelectColumns(rnd, currentRange, range, ref uRange, e, ref currentUnion, quantityColumns, uniqueList);
+                        setSelectColumns(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityColumns, uniqueList);
                         uniqueList.Clear();
                     }
 
@@ -1331,7 +1331,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                             quantityCells = Convert.ToInt32(valueIn);
                         }
                         e.MaxValue = quantityCells;
-                        setSelectSells(rnd, currentRange, range, ref uRange, e, ref currentUnion, quantityCells, uniqueList);
+                        setSelectCells(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityCells, uniqueList);
                         uniqueList.Clear();
                     }
                 }
@@ -1359,7 +1359,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         }
 
         private void setSelectRows(MersenneTwister rnd, 
-            Excel.Range currentRange, Excel.Range range, 
+            Excel.Range workingRange, Excel.Range range, 
             ref Excel.Range uRange, ProgressValueArgs e, 
             ref Excel.Range currentUnion, int quantityRows, 
             List<int> uniqueList)
@@ -1385,7 +1385,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
                     cell1 = range.Cells[uniqueList[index], 1];
                     cell2 = range.Cells[uniqueList[index], adxRangeUtils.ColumnsCount(range)];
-                    string cellAddress = getAddress(cell1, cell2, currentRange);
+                    string cellAddress = getAddress(cell1, cell2, workingRange);
 
                     if (i == 1)
                     {
@@ -1422,7 +1422,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         }
 
         private void setSelectColumns(MersenneTwister rnd,
-            Excel.Range currentRange, Excel.Range range,
+            Excel.Range workingRange, Excel.Range range,
             ref Excel.Range uRange, ProgressValueArgs e, 
             ref Excel.Range currentUnion, int quantityColumns, 
             List<int> uniqueList)
@@ -1444,7 +1444,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
                     cell1 = range.Cells[1, uniqueList[index]];
                     cell2 = range.Cells[adxRangeUtils.RowsCount(range), uniqueList[index]];
-                    string cellAddress = getAddress(cell1, cell2, currentRange);
+                    string cellAddress = getAddress(cell1, cell2, workingRange);
 
                     if (i == 1)
                     {
@@ -1475,13 +1475,13 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             
         }
 
-        private void setSelectSells(MersenneTwister rnd,
-            Excel.Range currentRange, Excel.Range range,
+        private void setSelectCells(MersenneTwister rnd,
+            Excel.Range workingRange, Excel.Range range,
             ref Excel.Range uRange, ProgressValueArgs e, 
-            ref Excel.Range currentUnion, int quantitySells, 
+            ref Excel.Range currentUnion, int quantityCells, 
             List<int> uniqueList)
         {
-            for (int i = 1; i <= quantitySells; i++)
+            for (int i = 1; i <= quantityCells; i++)
             {
                 if (uniqueList.Count <= 0)
                     break;
@@ -1513,7 +1513,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         cell1 = range.Cells[Convert.ToInt32(Math.Ceiling(cellsRow)), Convert.ToInt32(uniqueList[index]) - (adxRangeUtils.ColumnsCount(range) * Convert.ToInt32(Math.Floor(cellsRow)))];
                     }
 
-                    string cellAddress = getAddress(cell1, cell1, currentRange);
+                    string cellAddress = getAddress(cell1, cell1, workingRange);
 
                     if (i == 1)
                     {
@@ -1544,7 +1544,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             }
         }
 
-        private void doSortRange(MersenneTwister rnd, Excel.Range range, Excel.Range currentRange, object[,] values, ProgressValueArgs e)
+        private void doSortRange(MersenneTwister rnd, Excel.Range range, Excel.Range workingRange, object[,] values, ProgressValueArgs e)
         {
             Excel.Range currentElement = null;
             try
@@ -1564,7 +1564,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         {
                             Marshal.ReleaseComObject(currentElement);
                         }
-                        currentElement = getRange(range.Cells[row, 1], range.Cells[row, adxRangeUtils.ColumnsCount(range)], currentRange);
+                        currentElement = getRange(range.Cells[row, 1], range.Cells[row, adxRangeUtils.ColumnsCount(range)], workingRange);
                         fillFromExcelRange(currentElement, e);
                         for (int column = 1; column <= adxRangeUtils.ColumnsCount(range); column++)
                         {
@@ -1595,7 +1595,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         {
                             Marshal.ReleaseComObject(currentElement);
                         }
-                        currentElement = getRange(range.Cells[1, column], range.Cells[adxRangeUtils.RowsCount(range), column], currentRange);
+                        currentElement = getRange(range.Cells[1, column], range.Cells[adxRangeUtils.RowsCount(range), column], workingRange);
                         fillFromExcelRange(currentElement, e);
                         for (int row = 1; row <= adxRangeUtils.RowsCount(range); row++)
                         {
@@ -1626,7 +1626,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     }
                     // For entire rows or columns, the whole block is read once, and target rows or
                     // columns are filled by index from that single list.
-                    currentElement = getRange(range.Cells[1, 1], range.Cells[adxRangeUtils.RowsCount(range), adxRangeUtils.ColumnsCount(range)], currentRange);
+                    currentElement = getRange(range.Cells[1, 1], range.Cells[adxRangeUtils.RowsCount(range), adxRangeUtils.ColumnsCount(range)], workingRange);
                     fillFromExcelRange(currentElement, e);
 
                     for (int row = 1; row <= adxRangeUtils.RowsCount(range); row++)
@@ -1665,7 +1665,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     {
                         Marshal.ReleaseComObject(currentElement);
                     }
-                    currentElement = getRange(range.Cells[1, 1], range.Cells[adxRangeUtils.RowsCount(range), adxRangeUtils.ColumnsCount(range)], currentRange);
+                    currentElement = getRange(range.Cells[1, 1], range.Cells[adxRangeUtils.RowsCount(range), adxRangeUtils.ColumnsCount(range)], workingRange);
                     fillFromExcelRange(currentElement, e);
                     for (int c = 1; c <= adxRangeUtils.ColumnsCount(range); c++)
                     {
@@ -1767,7 +1767,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         private string getAddress(object cell1, object cell2, Excel.Range currentRange)
         {
             // Returns an empty string when the worksheet cannot be obtained.
-            string cellAdress = String.Empty;
+            string cellAddress = String.Empty;
             Excel.Range currentElement = getRange(cell1, cell2, currentRange);
             if (currentElement != null)
             {
@@ -1777,11 +1777,11 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     {
                         // Addresses are absolute so that ConvertFormula and RangeByAddress resolve
                         // them regardless of the active cell.
-                        cellAdress = currentElement.get_Address(true, true, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing);
+                        cellAddress = currentElement.get_Address(true, true, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing);
                     }
                     else
                     {
-                        cellAdress = currentElement.get_Address(true, true, Excel.XlReferenceStyle.xlR1C1, Type.Missing, Type.Missing);
+                        cellAddress = currentElement.get_Address(true, true, Excel.XlReferenceStyle.xlR1C1, Type.Missing, Type.Missing);
                     }
                 }
                 finally
@@ -1789,7 +1789,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     Marshal.ReleaseComObject(currentElement);
                 }
             }
-            return cellAdress;
+            return cellAddress;
         }
 
         private void fillFromExcelRange(Excel.Range range, ProgressValueArgs e)
@@ -2004,7 +2004,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             this.excelEventsDisabled = true;
         }
 
-        private void onTextBoxSelection_Leave(object sender, System.EventArgs e)
+        private void onTextBoxRange_Leave(object sender, System.EventArgs e)
         {
             this.excelEventsDisabled = false;
             updateUsedRange();
@@ -2100,8 +2100,8 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         {
             rect.Left = 0;
             rect.Right = 0;
-            float ptPerPxX = 0f;
-            float ptPerPxY = 0f;
+            float pxPerPtX = 0f;
+            float pxPerPtY = 0f;
 
             // The "XLDESK" child window is searched under this pane's handle. When it is not
             // found, the rect keeps its zeroed left and right.
@@ -2116,15 +2116,15 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             {
                 // DPI is divided by 72 in integer arithmetic. For example, 96 DPI gives 1 and 144
                 // DPI gives 2.
-                ptPerPxX = NativeMethods.GetDeviceCaps(hdc, NativeMethods.DeviceCap.LOGPIXELSX) / 72;
-                ptPerPxY = NativeMethods.GetDeviceCaps(hdc, NativeMethods.DeviceCap.LOGPIXELSY) / 72;
+                pxPerPtX = NativeMethods.GetDeviceCaps(hdc, NativeMethods.DeviceCap.LOGPIXELSX) / 72;
+                pxPerPtY = NativeMethods.GetDeviceCaps(hdc, NativeMethods.DeviceCap.LOGPIXELSY) / 72;
             }
             finally
             {
                 NativeMethods.ReleaseDC(IntPtr.Zero, hdc);
             }
-            rect.Left = (ctrl.ClientRectangle.X - rect.Left) / (int)ptPerPxX;
-            rect.Top = (ctrl.ClientRectangle.Y - rect.Top + ctrl.Height + 5) / (int)ptPerPxY;
+            rect.Left = (ctrl.ClientRectangle.X - rect.Left) / (int)pxPerPtX;
+            rect.Top = (ctrl.ClientRectangle.Y - rect.Top + ctrl.Height + 5) / (int)pxPerPtY;
         }
 
         private string fUsedRangeAddress = String.Empty;
@@ -2166,7 +2166,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             return topic;
         }
 
-        private void edRandPercent_EditValueChanging(object sender, ValueChangingEventArgs e)
+        private void onSpinnerPercentRows_ValueChanging(object sender, ValueChangingEventArgs e)
         {
             // The rows percentage is held between 1 and 99. An out-of-range entry is replaced and
             // the original change cancelled.
@@ -2219,10 +2219,10 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
         private void on_ADXSplitterMove(object sender, AddinExpress.XL.ADXExcelTaskPane.ADXSplitterMoveEventArgs e)
         {
-            int currentWidth = DPIUtils.GetSizeFromDpiInt(350);
+            int minWidth = DPIUtils.GetSizeFromDpiInt(350);
             // Dragging the splitter below the minimum width is cancelled while the pane is wider
             // than the new size.
-            if (e.NewRegionSize.Width < currentWidth)
+            if (e.NewRegionSize.Width < minWidth)
             {
                 if (this.Width - e.NewRegionSize.Width > 0)
                 {
