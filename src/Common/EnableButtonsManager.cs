@@ -194,8 +194,7 @@ namespace AddinExpress.AddIns.Common {
             try
             {
                 workbooks = adxExcelUtils.Application.excelApp.Workbooks;
-                bool w = workbooks.Count >= 1;
-                EnableButtons(w);
+                EnableButtons(workbooks.Count >= 1);
             }
             finally
             {

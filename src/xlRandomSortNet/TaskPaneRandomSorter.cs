@@ -879,10 +879,8 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                             case (int)ProcessAction.SelectRandomly:
 
                                 bool choice = false;
-                                decimal step;
-                                step = 0;
-                                decimal valueIn;
-                                valueIn = 0;
+                                decimal step = 0;
+                                decimal valueIn = 0;
 
                                 if (expandablePanelRows.Expanded)
                                 {
@@ -911,7 +909,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                                         // In percentage mode, the warning uses the expected number
                                         // of picks. For example, 40,000 rows at 30% gives 12,000,
                                         // which triggers the prompt.
-                                        if (((((decimal)adxRangeUtils.RowsCount(currentRange) * step) / 100) > 10000))
+                                        if (adxRangeUtils.RowsCount(currentRange) * step / 100 > 10000)
                                         {
                                             if (Messages.ShowInformation(AddinImages.select_randomly_all_16_64,
                                                     Localization.messages.LongTimePocess,
@@ -925,7 +923,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
                                     else if (expandablePanelColumns.Expanded)
                                     {
-                                        if (((((decimal)adxRangeUtils.ColumnsCount(currentRange) * step) / 100) > 10000))
+                                        if (adxRangeUtils.ColumnsCount(currentRange) * step / 100 > 10000)
                                         {
                                             if (Messages.ShowInformation(AddinImages.select_randomly_all_16_64,
                                                     Localization.messages.LongTimePocess,
@@ -938,7 +936,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                                     }
                                     else
                                     {
-                                        if (((((decimal)adxRangeUtils.CellsCount(currentRange) * step) / 100) > 10000))
+                                        if (adxRangeUtils.CellsCount(currentRange) * step / 100 > 10000)
                                         {
                                             if (Messages.ShowInformation(AddinImages.select_randomly_all_16_64,
                                                     Localization.messages.LongTimePocess,
@@ -952,8 +950,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                                 }
                                 else
                                 {
-                                    int value;
-                                    value = 0;
+                                    int value = 0;
 
                                     if (expandablePanelRows.Expanded)
                                     {
@@ -1028,7 +1025,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                 // Usage is counted only when validation did not return early and the run did not
                 // fail. Every cancel path above returns before reaching this line.
                 if (!this.fillRangeFailed)
-                    global::AddIns.Templates.Statistic.Statistic.Increase((System.Convert.ToInt32((sender as System.Windows.Forms.Control).Tag) == (int)ProcessAction.Shuffle) ? Addin.xlRandomSort_Shuffle : Addin.xlRandomSort_SelectRandomly, IncreaseType.Used);
+                    Statistic.Increase(tag == (int)ProcessAction.Shuffle ? Addin.xlRandomSort_Shuffle : Addin.xlRandomSort_SelectRandomly, IncreaseType.Used);
             }
             finally
             {
@@ -1064,8 +1061,6 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     // The range is re-read from the address box here rather than reusing the one
                     // checked in onButtonMix_Click. That earlier range was already released.
                     range = getWorkingRange();
-
-                    int areas = adxRangeUtils.RangeAreasCount(range);
 
                     e.Text = Localization.ui.ProgBarCaptionFill;
 
@@ -1215,12 +1210,10 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                 e.Text = Localization.ui.ProgBarCaptionSelect;
 
                 bool choice = false;
-                decimal step;
-                step = 0;
-                decimal valueIn;
+                decimal step = 0;
                 // This starts at 1 so that, when no panel is expanded, a fixed count still has a
                 // non-zero default.
-                valueIn = 1;
+                decimal valueIn = 1;
 
                 if (expandablePanelRows.Expanded)
                 {
@@ -1250,7 +1243,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         // rounds halves to the even integer. For example, 7 rows at 50% gives 3.5,
                         // which rounds to 4; 5 rows at 50% gives 2.5, which rounds to 2. A result
                         // of 0 is raised to 1, so at least one row is always picked.
-                        quantityRows = Convert.ToInt32(((decimal)adxRangeUtils.RowsCount(range) * step) / 100);
+                        quantityRows = Convert.ToInt32(adxRangeUtils.RowsCount(range) * step / 100);
                         if (quantityRows <= 0) { quantityRows = 1; }
                         e.MaxValue = quantityRows;
                         setSelectRows(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityRows, uniqueList);
@@ -1262,7 +1255,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         fillingUniqueList(uniqueList, adxRangeUtils.ColumnsCount(range), e);
                         // Same rounding and minimum of one as for rows, applied to the column
                         // count.
-                        quantityColumns = Convert.ToInt32(((decimal)adxRangeUtils.ColumnsCount(range) * step) / 100);
+                        quantityColumns = Convert.ToInt32(adxRangeUtils.ColumnsCount(range) * step / 100);
                         if (quantityColumns <= 0) { quantityColumns = 1; }
                         e.MaxValue = quantityColumns;
                         setSelectColumns(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityColumns, uniqueList);
@@ -1275,7 +1268,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                         fillingUniqueList(uniqueList, adxRangeUtils.ColumnsCount(range) * adxRangeUtils.RowsCount(range), e);
                         // The cell total is columns * rows of this area. For example, 10 x 20
                         // cells at 15% gives 30 cells.
-                        quantityCells = Convert.ToInt32(((decimal)(adxRangeUtils.ColumnsCount(range) * adxRangeUtils.RowsCount(range)) * step) / 100);
+                        quantityCells = Convert.ToInt32(adxRangeUtils.ColumnsCount(range) * adxRangeUtils.RowsCount(range) * step / 100);
                         if (quantityCells <= 0) { quantityCells = 1; }
                         e.MaxValue = quantityCells;
                         setSelectCells(rnd, workingRange, range, ref uRange, e, ref currentUnion, quantityCells, uniqueList);
@@ -1500,7 +1493,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     // is in the last column. Otherwise the column is n - C*floor(n / C). For
                     // example, with C = 4, n = 8 gives row 2, column 4, and n = 6 gives 1.5, so
                     // row 2, column 2.
-                    double cellsRow = ((double)uniqueList[index] / (double)adxRangeUtils.ColumnsCount(range));
+                    double cellsRow = (double)uniqueList[index] / adxRangeUtils.ColumnsCount(range);
 
                     // Ceiling and floor are equal only when n divides evenly by the column count,
                     // which means the cell closes its row.
@@ -1510,7 +1503,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     }
                     else
                     {
-                        cell1 = range.Cells[Convert.ToInt32(Math.Ceiling(cellsRow)), Convert.ToInt32(uniqueList[index]) - (adxRangeUtils.ColumnsCount(range) * Convert.ToInt32(Math.Floor(cellsRow)))];
+                        cell1 = range.Cells[Convert.ToInt32(Math.Ceiling(cellsRow)), uniqueList[index] - (adxRangeUtils.ColumnsCount(range) * Convert.ToInt32(Math.Floor(cellsRow)))];
                     }
 
                     string cellAddress = getAddress(cell1, cell1, workingRange);
@@ -1921,8 +1914,6 @@ namespace AddinExpress.AddIns.xlRandomSortNet
             // muted meanwhile, so the handler does not echo the change back.
             Excel.Range selectRange = this.ExcelApp.Selection as Excel.Range;
             Excel.Range workRange = null;
-            Excel.Range unionRange = null;
-            Excel.Range checkRange = null;
 
             if (selectRange != null)
             {
@@ -1953,18 +1944,6 @@ namespace AddinExpress.AddIns.xlRandomSortNet
                     }
                     workRange = null;
 
-                    if (unionRange != null)
-                    {
-                        Marshal.ReleaseComObject(unionRange);
-                    }
-                    unionRange = null;
-
-                    if (checkRange != null)
-                    {
-                        Marshal.ReleaseComObject(checkRange);
-                    }
-                    checkRange = null;
-
                     if (selectRange != null)
                     {
                         Marshal.ReleaseComObject(selectRange);
@@ -1979,8 +1958,7 @@ namespace AddinExpress.AddIns.xlRandomSortNet
         {
             TextBox textbox = sender as TextBox;
             string rangeAddress = textbox.Text;
-            string messageText = string.Empty;
-            messageText = Localization.messages.InputBox;
+            string messageText = Localization.messages.InputBox;
             bool externalAddress = true;
             bool selectCurrentRegion = true;
             try
@@ -2202,9 +2180,9 @@ namespace AddinExpress.AddIns.xlRandomSortNet
 
         private void maxValueEditor()
         {
-            // Version 12 and later allow 1,048,576 rows by 16,384 columns. Earlier versions allow
+            // Excel 2007 and later allow 1,048,576 rows by 16,384 columns. Earlier versions allow
             // 65,536 by 256. The cell count is capped at 100,000,000 regardless of version.
-            if ((int)AddinExpress.AddIns.XL.adxExcelUtils.Application.appVersion >= 12)
+            if (AddinExpress.AddIns.XL.adxExcelUtils.Application.appVersion >= ExcelVersion.Excel2007)
             {
                 spinnerNumberRows.Maximum = 1048576;
                 spinnerNumberColumns.Maximum = 16384;
