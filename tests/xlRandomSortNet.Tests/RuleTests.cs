@@ -10,7 +10,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace xlRandomSortNet.Tests
 {
     /// <summary>
-    /// The rules and error paths the jobs rest on.
+    /// The checks and error paths the features rest on.
     /// </summary>
     public class RuleTests
     {
@@ -24,7 +24,7 @@ namespace xlRandomSortNet.Tests
             using (Harness h = new Harness())
             {
                 string[][] before = h.Values("A1:C6");
-                TaskPaneRandomSorter pane = JobTests.OpenShuffle(h);
+                TaskPaneRandomSorter pane = FeatureTests.OpenShuffle(h);
                 if (address == "PROTECTED")
                 {
                     h.Sheet.ProtectContents = true;
@@ -69,7 +69,7 @@ namespace xlRandomSortNet.Tests
         {
             using (Harness h = new Harness())
             {
-                TaskPaneRandomSorter pane = JobTests.OpenShuffle(h);
+                TaskPaneRandomSorter pane = FeatureTests.OpenShuffle(h);
                 DataGridView grid = Harness.Find<DataGridView>(h.Window, "grid");
                 grid.CurrentCell = grid[0, 0];
                 grid.BeginEdit(true);
@@ -88,7 +88,7 @@ namespace xlRandomSortNet.Tests
             {
                 string[][] before = h.Values("A1:B8");
                 h.App.ActiveWorkbook.ProtectStructure = true;
-                TaskPaneRandomSorter pane = JobTests.OpenShuffle(h);
+                TaskPaneRandomSorter pane = FeatureTests.OpenShuffle(h);
                 h.Control<RadioButton>("radioSortAllCells").Checked = true;
                 h.Answer = (form, text) => text.Contains("not registered") ? DialogResult.No : answer;
                 h.Run("buttonMix");
@@ -105,7 +105,7 @@ namespace xlRandomSortNet.Tests
         {
             using (Harness h = new Harness("1,2\n3,4\n5,=SUBTOTAL(9;B1:B2)\n"))
             {
-                JobTests.OpenShuffle(h);
+                FeatureTests.OpenShuffle(h);
                 h.Answer = (form, text) =>
                 {
                     Control[] dontAsk = form.Controls.Find("dontAskAgain", true);
@@ -159,7 +159,7 @@ namespace xlRandomSortNet.Tests
         {
             using (Harness h = new Harness())
             {
-                TaskPaneRandomSorter pane = JobTests.OpenShuffle(h);
+                TaskPaneRandomSorter pane = FeatureTests.OpenShuffle(h);
                 SplitContainer split = h.Window.Controls.OfType<SplitContainer>().Single();
                 int width = pane.Width;
                 dragSplitter(split, 210);

@@ -11,9 +11,9 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace xlRandomSortNet.Tests
 {
     /// <summary>
-    /// One test a job, through the add-in as example/ starts it.
+    /// Each feature once, through the add-in as example/ starts it.
     /// </summary>
-    public class JobTests
+    public class FeatureTests
     {
         [Fact]
         public void ConnectingPutsUpTheTabGroupAndButtons()
